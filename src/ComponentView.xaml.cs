@@ -132,6 +132,11 @@ namespace Bentley.Installer.AutoPlant.UX
                 AutoPlantBA.ViewModel.InstallationViewModel.InstallAPiMB = bInstallAPiMB;
             }
 
+            foreach (var leaf in TreeViewModel.GetTree(AutoPlantBA.ViewModel.InstallationViewModel.TreeView[0]))
+            {
+                AutoPlantBA.Model.Engine.NumericVariables[leaf.Key] = (long)(leaf.Value ? 1 : 0);
+            }
+
             if(closedFromButton)
                 AutoPlantBA.ViewModel.OnWindowClosing(sender, e);
         }

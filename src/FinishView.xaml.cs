@@ -26,5 +26,13 @@ namespace Bentley.Installer.AutoPlant.UX
             this.WindowState = windowState;
         }
         #endregion
+
+        /// <summary>
+        /// Closing launches what is checked, and Closed ends the message loop and so setup.
+        /// </summary>
+        private void FinishButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
     }
 }

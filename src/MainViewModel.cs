@@ -300,8 +300,7 @@ namespace Bentley.Installer.AutoPlant.UX
         }
 
         /// <summary>
-        /// Failure takes priority over cancellation. A failed plain install, with neither manual
-        /// flag set, keeps its previous FinishViewMessage and still gets the two trailing newlines
+        /// Failure takes priority over cancellation. A failure message gets two trailing newlines
         /// appended.
         /// </summary>
         public void ShowFinishDialog(double dLeft, double dTop, double dHeight, double dWidth, WindowState windowState)
@@ -318,6 +317,10 @@ namespace Bentley.Installer.AutoPlant.UX
                 else if (this.InstallationViewModel.ManualModify)
                 {
                     this.InstallationViewModel.FinishViewMessage = AutoPlantBA.GetFixedLocalizedString(Resources.STR_FINISHVIEW_MODIFY_FAILED_MESSAGE);
+                }
+                else
+                {
+                    this.InstallationViewModel.FinishViewMessage = AutoPlantBA.GetFixedLocalizedString(Resources.STR_FINISHVIEW_FAILED_MESSAGE);
                 }
 
                 this.InstallationViewModel.FinishViewMessage += "\n\n";
