@@ -23,7 +23,7 @@ namespace Bentley.Installer.AutoPlant.UX.Tests
             burn.PackageIds.AddRange(packageIds.Length > 0 ? packageIds : new[] { "Modeler_PackageId" });
             BootstrapperApplication ba = burn.Load(AppContext.BaseDirectory, display, action);
             typeof(AutoPlantBA).GetProperty("Model").SetValue(null, new Model(ba));
-            typeof(AutoPlantBA).GetField("BundleName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, BundleName);
+            typeof(AutoPlantBA).GetField("BundleName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AutoPlantBA.Model.Engine.StringVariables["WixBundleName"]);
             AutoPlantBA.ViewModel = new MainViewModel();
             return burn;
         }
