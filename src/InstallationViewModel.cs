@@ -198,12 +198,14 @@ namespace Bentley.Installer.AutoPlant.UX
 
         /// <summary>
         /// Runs without the wizard plan the command's action at once; the wizard waits for the user.
+        /// A passive run that found another installed version plans nothing: Run refuses it.
         /// </summary>
         private void OnDetectComplete(object sender, DetectCompleteEventArgs e)
         {
             if (Hresult.Succeeded(e.Status))
             {
-                if (Display.Full != AutoPlantBA.Model.Command.Display)
+                if (Display.Full != AutoPlantBA.Model.Command.Display
+                    && !(Display.Passive == AutoPlantBA.Model.Command.Display && InstallationState.Failed == this.root.State))
                 {
                     AutoPlantBA.Plan(AutoPlantBA.Model.Command.Action);
                 }

@@ -95,6 +95,12 @@ namespace Bentley.Installer.AutoPlant.UX.Tests
             AutoPlantBA.Model.Engine.Detect();
             Assert.Equal(InstallationState.Failed, AutoPlantBA.ViewModel.State);
             Assert.Equal("10.1.2.3", Installation.InstalledVersion);
+
+            burn = Setup.Start(Display.Passive);
+            burn.RelatedBundles.Add(new KeyValuePair<RelationType, string>(RelationType.Upgrade, "9.5.0.7"));
+            AutoPlantBA.Model.Engine.Detect();
+            Assert.Equal(InstallationState.Failed, AutoPlantBA.ViewModel.State);
+            Assert.Equal(LaunchAction.Unknown, AutoPlantBA.Model.PlannedAction);
         }
 
         [Fact]
