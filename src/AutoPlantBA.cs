@@ -105,8 +105,9 @@ namespace Bentley.Installer.AutoPlant.UX
                             if (readkey20 != null)
                             {
                                 // The key's default value holds the AutoCAD install folder; a
-                                // version counts only if Acad.exe is present there.
-                                string sPath = readkey20.GetValue(null).ToString();
+                                // version counts only if Acad.exe is present there, so a key
+                                // without that value reads as "" and counts as not installed.
+                                string sPath = readkey20.GetValue(null, "").ToString();
                                 is2020 = File.Exists(Path.Combine(sPath, "Acad.exe"));
                             }
                         }
@@ -115,7 +116,7 @@ namespace Bentley.Installer.AutoPlant.UX
                         {
                             if (readkey19 != null)
                             {
-                                string sPath = readkey19.GetValue(null).ToString();
+                                string sPath = readkey19.GetValue(null, "").ToString();
                                 is2019 = File.Exists(Path.Combine(sPath, "Acad.exe"));
                             }
                         }
@@ -151,10 +152,10 @@ namespace Bentley.Installer.AutoPlant.UX
                     }
                     else
                     {
-                        System.Windows.MessageBox.Show("AutoCAD 2019/2020 not found.", "AutoCAD not found.", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        // Quiet and embedded runs are unattended, so the message goes to the log
+                        // alone; with no supported AutoCAD the setup quits with code 0 and skips
+                        // the message loop.
                         Engine.Log(LogLevel.Standard, "AutoPlantBA: AutoCAD 2019/2020 not found.");
-                        // With no supported AutoCAD the setup quits with code 0 and skips the
-                        // message loop.
                         Engine.Quit(0);
                         return;
                     }
@@ -194,9 +195,9 @@ namespace Bentley.Installer.AutoPlant.UX
                 }
                 catch (Exception e)
                 {
-                    // Any failure in the checks above is shown and setup continues with whatever
-                    // variables were already set.
-                    MessageBox.Show(e.Message);
+                    // Any failure in the checks above is logged, as no one watches these runs, and
+                    // setup continues with whatever variables were already set.
+                    Engine.Log(LogLevel.Error, "AutoPlantBA: " + e.Message);
                 }
             }
 
@@ -239,6 +240,7 @@ namespace Bentley.Installer.AutoPlant.UX
                     // The loop has not been started yet, so shutting it down first makes the later
                     // Dispatcher.Run return at once instead of blocking.
                     Dispatcher.InvokeShutdown();
+                    m_Mutex?.Close();
                     Model.Engine.Quit(0);  // Quit the program. It would be better to shut down using 
                                             // the App.xaml context properties so other WPF assets are closed appropriately.
                     return;
@@ -309,11 +311,13 @@ namespace Bentley.Installer.AutoPlant.UX
             {
                 // Use the OS shell to open the requested URI
 
-                Process p = new Process();
-                p.StartInfo.FileName = uri;
-                p.StartInfo.UseShellExecute = true;
-                p.StartInfo.Verb = "open";
-                p.Start();                
+                using (Process p = new Process())
+                {
+                    p.StartInfo.FileName = uri;
+                    p.StartInfo.UseShellExecute = true;
+                    p.StartInfo.Verb = "open";
+                    p.Start();
+                }
             }
             finally
             {

@@ -132,6 +132,10 @@ namespace Bentley.Installer.AutoPlant.UX
                 // Progress is 75.
                 this.progressPhases = (LaunchAction.Layout == AutoPlantBA.Model.PlannedAction) ? 1 : 2;
                 this.executingPackageOrderIndex.Clear();
+                // A new plan, such as a retry, counts its packages and progress afresh.
+                this.PackageCount = 2;
+                this.cacheProgress = 0;
+                this.executeProgress = 0;
             }
         }
 
