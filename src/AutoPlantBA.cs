@@ -55,8 +55,7 @@ namespace Bentley.Installer.AutoPlant.UX
 
         public static string GetLocalizedString(string strId)
         {
-            string strSource = Resources.ResourceManager.GetString(strId, Resources.Culture);
-            return GetFixedLocalizedString(strSource);
+            return GetFixedLocalizedString(Resources.ResourceManager.GetString(strId, Resources.Culture));
         }
 
         /// <summary>
@@ -65,8 +64,7 @@ namespace Bentley.Installer.AutoPlant.UX
         /// </summary>
         public static string GetFixedLocalizedString(string strValue)
         {
-            string strResult = strValue.Replace("[AUTOPLANT]", BundleName);
-            return strResult;
+            return strValue.Replace("[AUTOPLANT]", BundleName);
         }
 
         protected override void Run()
@@ -131,15 +129,12 @@ namespace Bentley.Installer.AutoPlant.UX
                         Model.Engine.NumericVariables["UseImperial"] = 1;
                         Model.Engine.NumericVariables["UseMMetric"] = 1;
 
-                        if (is2020)
+                        if (is2019)
                         {
-                            if (is2019)
+                            string sVersion = GetCmdLineVariable("AutocadSelect");
+                            if (!string.IsNullOrEmpty(sVersion))
                             {
-                                string sVersion = GetCmdLineVariable("AutocadSelect");
-                                if (!string.IsNullOrEmpty(sVersion))
-                                {
-                                    Model.Engine.StringVariables["AutocadSelect"] = sVersion;
-                                }
+                                Model.Engine.StringVariables["AutocadSelect"] = sVersion;
                             }
                         }
                     }
@@ -302,7 +297,7 @@ namespace Bentley.Installer.AutoPlant.UX
 
         public static void LaunchUrl(string uri)
         {
-            Model.Engine.Log(LogLevel.Standard, "AutoPlantBA: LaunchUrl - Opening " + uri.ToString());
+            Model.Engine.Log(LogLevel.Standard, "AutoPlantBA: LaunchUrl - Opening " + uri);
             // A wait cursor is shown while the shell starts the target, and restored even if Start
             // throws.
             Cursor originalCursor = View.Cursor;

@@ -120,7 +120,7 @@ namespace Bentley.Installer.AutoPlant.UX
             if (AutoPlantBA.ViewModel.InstallationViewModel.TreeView.Count > 1)
             {
                 bInstallModelerAP = AutoPlantBA.ViewModel.InstallationViewModel.TreeView[1].IsChecked.Value;
-                AutoPlantBA.Model.Engine.NumericVariables["InstallModeler"] = (long)(bInstallModelerAP ? 1 : 0);
+                AutoPlantBA.Model.Engine.NumericVariables["InstallModeler"] = bInstallModelerAP ? 1 : 0;
                 AutoPlantBA.ViewModel.InstallationViewModel.InstallModeler = bInstallModelerAP;
             }
 
@@ -128,13 +128,13 @@ namespace Bentley.Installer.AutoPlant.UX
             if (AutoPlantBA.ViewModel.InstallationViewModel.TreeView.Count > 2)
             {
                 bInstallAPiMB = AutoPlantBA.ViewModel.InstallationViewModel.TreeView[2].IsChecked.Value;
-                AutoPlantBA.Model.Engine.NumericVariables["InstallAPiMB"] = (long)(bInstallAPiMB ? 1 : 0);
+                AutoPlantBA.Model.Engine.NumericVariables["InstallAPiMB"] = bInstallAPiMB ? 1 : 0;
                 AutoPlantBA.ViewModel.InstallationViewModel.InstallAPiMB = bInstallAPiMB;
             }
 
             foreach (var leaf in TreeViewModel.GetTree(AutoPlantBA.ViewModel.InstallationViewModel.TreeView[0]))
             {
-                AutoPlantBA.Model.Engine.NumericVariables[leaf.Key] = (long)(leaf.Value ? 1 : 0);
+                AutoPlantBA.Model.Engine.NumericVariables[leaf.Key] = leaf.Value ? 1 : 0;
             }
 
             if(closedFromButton)

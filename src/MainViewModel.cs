@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using W = System.Windows;
-using Win32 = Microsoft.Win32;
 using System.ComponentModel;
 using Bentley.Installer.AutoPlant.UX.Properties;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
@@ -287,7 +285,7 @@ namespace Bentley.Installer.AutoPlant.UX
             }
             catch (Exception)
             {
-                return packageId.ToString();
+                return packageId;
             }
         }
 

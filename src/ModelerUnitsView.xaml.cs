@@ -170,12 +170,12 @@ namespace Bentley.Installer.AutoPlant.UX
         {
             // The release choice is saved on every close path, including Back, so the next visit
             // restores it. If neither button is checked, the earlier values are kept.
-            if (this.AutoCAD2019.IsChecked.GetValueOrDefault() && this.AutoCAD2019.IsChecked.HasValue)
+            if (this.AutoCAD2019.IsChecked == true)
             {
                 AutoPlantBA.Model.Engine.StringVariables["AutocadSelect"] = "2019";
                 AutoPlantBA.ViewModel.InstallationViewModel.AutoCADVersion = "2019";
             }
-            else if (this.AutoCAD2020.IsChecked.GetValueOrDefault() && this.AutoCAD2020.IsChecked.HasValue)
+            else if (this.AutoCAD2020.IsChecked == true)
             {
                 AutoPlantBA.Model.Engine.StringVariables["AutocadSelect"] = "2020";
                 AutoPlantBA.ViewModel.InstallationViewModel.AutoCADVersion = "2020";
@@ -183,9 +183,9 @@ namespace Bentley.Installer.AutoPlant.UX
 
             // Written back to the statics so the next instance of this page starts with the same
             // unit choices.
-            imperial = this.ImperialUnits.IsChecked.Value ? true : false;
-            metric = this.MetricUnits.IsChecked.Value ? true : false;
-            mmetric = this.MMetricUnits.IsChecked.Value ? true : false;
+            imperial = this.ImperialUnits.IsChecked.Value;
+            metric = this.MetricUnits.IsChecked.Value;
+            mmetric = this.MMetricUnits.IsChecked.Value;
 
             if (this.closedFromButton)
             {

@@ -173,7 +173,7 @@ namespace Bentley.Installer.AutoPlant.UX
                 {
                     // Drops the text up to and including the second space, so "a b rest" becomes
                     // "rest". With fewer than two spaces, the whole message is kept.
-                    this.Message = (this.root.GetPackageTitle(e.PackageId) + ": " + e.Message.Remove(0, e.Message.IndexOf(" " , e.Message.IndexOf(" ") +1) + 1));
+                    this.Message = this.root.GetPackageTitle(e.PackageId) + ": " + e.Message.Remove(0, e.Message.IndexOf(" " , e.Message.IndexOf(" ") +1) + 1);
                 }
                 // Returning Cancel from a callback is how Burn is asked to stop, so every message
                 // and progress event checks Canceled.

@@ -42,8 +42,7 @@ namespace Bentley.Installer.AutoPlant.UX
                 return;
             }
 
-            var e = new PropertyChangedEventArgs(propertyName);
-            Handler(this, e);
+            Handler(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
     }

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Xml = System.Xml;
 using Microsoft.Win32;
 
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
-using XmlBase = System.Xml.XmlDocument;
 
 namespace Bentley.Installer.AutoPlant.UX
 {

@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Microsoft.Win32;
-using Xml = System.Xml;
 
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
-using XmlBase = System.Xml.XmlDocument;
 
 
 namespace Bentley.Installer.AutoPlant.UX
