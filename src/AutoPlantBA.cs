@@ -71,7 +71,7 @@ namespace Bentley.Installer.AutoPlant.UX
         {
             Engine.Log(LogLevel.Standard, "AutoPlantBA: Running the AutoPlant Bootstrapper Application.");
 
-            Mutex m_Mutex = null;            
+            Mutex mutex = null;            
 
             Engine.Log(LogLevel.Standard, "AutoPlantBA: Initialize Model and ViewModel.");
             BundleName = Engine.StringVariables["WixBundleName"];
@@ -166,10 +166,10 @@ namespace Bentley.Installer.AutoPlant.UX
                         Model.Engine.StringVariables["InstallFolder"] = sInstallFolder;
                     }
 
-                    string sInstallAPImb = GetCmdLineVariable("InstallAPiMB");
+                    string sInstallAPiMB = GetCmdLineVariable("InstallAPiMB");
                     // Only an explicit "0" turns the component off; a missing or any other value
                     // installs it.
-                    if ("0" == sInstallAPImb)
+                    if ("0" == sInstallAPiMB)
                     {
                         Model.Engine.NumericVariables["InstallAPiMB"] = 0;
                     }
@@ -202,7 +202,7 @@ namespace Bentley.Installer.AutoPlant.UX
 
                 // Named system mutex held for the whole run so a second full-UI setup sees it
                 // taken and quits. Only full display takes it.
-                m_Mutex = new Mutex(true, @"AutoPlant Setup {CF4B5FD6-CB5B-4E43-9110-C5A84ADA2372}", out result);
+                mutex = new Mutex(true, @"AutoPlant Setup {CF4B5FD6-CB5B-4E43-9110-C5A84ADA2372}", out result);
                 if (!result)
                 {
                     MessageBox.Show(GetFixedLocalizedString(Resources.STR_INSTALLER_RUNNING_MESSAGE), GetFixedLocalizedString(Resources.STR_SETUP_WINDOW_TITLE), MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -235,7 +235,7 @@ namespace Bentley.Installer.AutoPlant.UX
                     // The loop has not been started yet, so shutting it down first makes the later
                     // Dispatcher.Run return at once instead of blocking.
                     Dispatcher.InvokeShutdown();
-                    m_Mutex?.Close();
+                    mutex?.Close();
                     Model.Engine.Quit(0);  // Quit the program. It would be better to shut down using 
                                             // the App.xaml context properties so other WPF assets are closed appropriately.
                     return;
@@ -250,10 +250,10 @@ namespace Bentley.Installer.AutoPlant.UX
 
             // The mutex is released only after the message loop ends, keeping other setups locked
             // out while any window is open.
-            if (m_Mutex != null)
+            if (mutex != null)
             {
-                m_Mutex.Close();
-                m_Mutex = null;
+                mutex.Close();
+                mutex = null;
             }
 
             // Model.Result is the exit code handed back to the engine.

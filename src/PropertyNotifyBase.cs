@@ -5,7 +5,7 @@ namespace Bentley.Installer.AutoPlant.UX
 {
     public abstract class PropertyNotifyBase : INotifyPropertyChanged
     {
-        #region Protected Methods
+        #region Constructor
         protected PropertyNotifyBase()
         {
         }
@@ -30,19 +30,19 @@ namespace Bentley.Installer.AutoPlant.UX
         }
         #endregion
 
-        #region Protected Properties
+        #region Protected Methods
         protected virtual void OnPropertyChanged(string propertyName)
         {
             // The handler is copied first so a subscriber leaving between the null check and the
             // call cannot cause a null dereference.
-            var Handler = PropertyChanged;
+            var handler = PropertyChanged;
 
-            if (null == Handler)
+            if (null == handler)
             {
                 return;
             }
 
-            Handler(this, new PropertyChangedEventArgs(propertyName));
+            handler(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
     }

@@ -11,11 +11,11 @@ namespace Bentley.Installer.AutoPlant.UX
     /// </summary>
     public class TreeViewModel : PropertyNotifyBase
         {
-        private TreeViewModel(string name, bool defaulState, bool isEnabled)
+        private TreeViewModel(string name, bool defaultState, bool isEnabled)
             {
             this.Name = name;
             this.Children = new List<TreeViewModel>();
-            DefaultState = defaulState;
+            DefaultState = defaultState;
             IsEnabled = isEnabled;
             }
 
